@@ -19,6 +19,7 @@ namespace AT.Helpers.NinjaTraderLivePrices
 		public static event SimpleHandler ReceivedPrices;
 		private static readonly object sync = new object();
 		private static Dictionary<string, LivePrice> prices = new Dictionary<string, LivePrice>();
+		private static bool gotData;
 		private static Thread workerThread;
 		private static bool stop = false;
 		private static AutoResetEvent stopEvent = new AutoResetEvent(false);
@@ -63,6 +64,7 @@ namespace AT.Helpers.NinjaTraderLivePrices
 							{
 							}
 						}
+						gotData = true;
 					}
 					if (ReceivedPrices != null) ReceivedPrices();
 				}
@@ -77,7 +79,7 @@ namespace AT.Helpers.NinjaTraderLivePrices
 			get
 			{
 				bool result;
-				lock (sync) result = null != prices;
+				lock (sync) result = gotData;
 				return result;
 			}
 		}

@@ -1,5 +1,6 @@
 // Stand-in for the outside servers that AT.Helpers calls and that can't be had here: the data
-// server (http://data.tradingdata.example/EOD.ashx and IVolatility.ashx). It listens on 127.0.0.1;
+// server (http://data.tradingdata.example/EOD.ashx and IVolatility.ashx) and the feed server
+// (http://data.marketfeed.example/NadexData.ashx and NinjaTraderLivePrices.ashx). It listens on 127.0.0.1;
 // stubs/up points the servers' names at it through the hosts file. Its data folder is $STUBS_DATA.
 using System;
 using System.Collections.Generic;
@@ -21,6 +22,7 @@ builder.WebHost.ConfigureKestrel(kestrel =>
 });
 var app = builder.Build();
 
+var data = Environment.GetEnvironmentVariable("STUBS_DATA");
 var eods = new Store<EOD>(e => e.Symbol, e => e.Date);
 var futures = new Store<FuturesInstrumentDataPoint>(p => p.Symbol, p => p.Date);
 var futuresMasters = new Store<FuturesMasterInstrumentDataPoint>(p => p.Symbol, p => p.Date);
@@ -31,7 +33,9 @@ var jobs = new Dictionary<string, Func<HttpRequest, Task<IResult>>>(StringCompar
     ["IVolatility/setFuturesDataPoints"] = futures.Set,
     ["IVolatility/getFuturesDataPoints"] = futures.Get,
     ["IVolatility/setFuturesMasterDataPoints"] = futuresMasters.Set,
-    ["IVolatility/getFuturesMasterDataPoints"] = futuresMasters.Get
+    ["IVolatility/getFuturesMasterDataPoints"] = futuresMasters.Get,
+    ["NinjaTraderLivePrices/getLivePrices"] = request => Task.FromResult(Feeds.LivePrices(data)),
+    ["NadexData/GetAll"] = request => Task.FromResult(Feeds.Nadex(data, request))
 };
 app.Map("/{page}.ashx", (string page, HttpRequest request) =>
     jobs.TryGetValue(page + "/" + request.Query["job"], out var job) ? job(request) : Task.FromResult(Results.BadRequest("unknown job")));
