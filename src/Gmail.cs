@@ -14,7 +14,7 @@ namespace AT.Helpers
             {
                 Subject = subject,
                 Body = text,
-                IsBodyHtml = true,
+                IsBodyHtml = html,
                 From = fromAddress,
                 Priority = MailPriority.High
             };
@@ -43,7 +43,7 @@ namespace AT.Helpers
                 Subject = subject,
                 Body = text,
                 BodyEncoding = Encoding.UTF8,
-                IsBodyHtml = true,
+                IsBodyHtml = html,
                 From = fromAddress,
                 Priority = MailPriority.High
             };
