@@ -56,7 +56,7 @@ namespace AT.Helpers.Tests
                 new FuturesMasterInstrumentDataPoint { Symbol = a, Date = today.AddDays(-3), ImpliedVolatility = 0.5 },
                 new FuturesMasterInstrumentDataPoint { Symbol = b, Date = today.AddDays(-9), ImpliedVolatility = 0.6 }
             });
-            Assert.Equal(0.5, Assert.Single(IVolatilityProvider.GetFuturesMasterDataPoints(5).Where(p => p.Symbol == a || p.Symbol == b)).ImpliedVolatility);
+            Assert.Equal(0.5, Assert.Single(IVolatilityProvider.GetFuturesMasterDataPoints(5), p => p.Symbol == a || p.Symbol == b).ImpliedVolatility);
             Assert.Equal(0.6, Assert.Single(IVolatilityProvider.GetFuturesMasterDataPoints(b, 10)).ImpliedVolatility);
             Assert.Empty(IVolatilityProvider.GetFuturesDataPoints(b + "x", 100));
         }

@@ -43,7 +43,7 @@ namespace AT.Helpers.Tests
 
         private static string SentMail(string subject)
         {
-            return Assert.Single(Directory.GetFiles(Path.Combine(data, "mail")).Select(File.ReadAllText).Where(m => m.Contains("Subject: " + subject)));
+            return Assert.Single(Directory.GetFiles(Path.Combine(data, "mail")).Select(File.ReadAllText), m => m.Contains("Subject: " + subject));
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -82,7 +83,7 @@ namespace AT.Helpers.Stubs
                                 message.Add(line.StartsWith('.') ? line.Substring(1) : line);
                             }
                             Directory.CreateDirectory(mailFolder);
-                            await File.WriteAllLinesAsync(Path.Combine(mailFolder, System.Guid.NewGuid() + ".eml"), message);
+                            await File.WriteAllLinesAsync(Path.Combine(mailFolder, Guid.NewGuid() + ".eml"), message);
                             await writer.WriteLineAsync("250 2.0.0 OK");
                             break;
                         case "QUIT":
