@@ -38,17 +38,17 @@ namespace AT.Helpers.Stubs
             var args = JsonConvert.DeserializeObject<NtToolkitAnnouncementPutArgs>(await new StreamReader(request.Body).ReadToEndAsync());
             lock (readMarks)
             {
-                if (!readMarks.ContainsKey(args.UserReference))
+                if (!readMarks.TryGetValue(args.UserReference, out var read))
                 {
-                    readMarks[args.UserReference] = new HashSet<Guid>();
+                    readMarks[args.UserReference] = read = new HashSet<Guid>();
                 }
                 if (args.IsRead)
                 {
-                    readMarks[args.UserReference].Add(args.Announcement_Id);
+                    read.Add(args.Announcement_Id);
                 }
                 else
                 {
-                    readMarks[args.UserReference].Remove(args.Announcement_Id);
+                    read.Remove(args.Announcement_Id);
                 }
             }
             return Results.Ok();

@@ -30,13 +30,18 @@ namespace AT.Helpers.Stubs
             });
         }
 
+        private static StreamWriter LineWriter(Stream stream)
+        {
+            return new StreamWriter(stream) { NewLine = "\r\n", AutoFlush = true };
+        }
+
         private static async Task Serve(TcpClient client, X509Certificate2 certificate, string mailFolder)
         {
             using (client)
             {
                 Stream stream = client.GetStream();
                 var reader = new StreamReader(stream);
-                var writer = new StreamWriter(stream) { NewLine = "\r\n", AutoFlush = true };
+                var writer = LineWriter(stream);
                 await writer.WriteLineAsync("220 smtp.gmail.com ESMTP stand-in");
                 var envelope = new List<string>();
                 string line;
@@ -55,7 +60,7 @@ namespace AT.Helpers.Stubs
                             await tls.AuthenticateAsServerAsync(certificate);
                             stream = tls;
                             reader = new StreamReader(stream);
-                            writer = new StreamWriter(stream) { NewLine = "\r\n", AutoFlush = true };
+                            writer = LineWriter(stream);
                             break;
                         case "AUTH":
                             var challenges = words[1].ToUpperInvariant() == "LOGIN" ? new[] { "VXNlcm5hbWU6", "UGFzc3dvcmQ6" } : new[] { "" };
