@@ -62,7 +62,7 @@ namespace AT.Helpers
         /// </summary>
         public static bool operator ==(MachineInfo m1, MachineInfo m2)
         {
-            if ((object)m1 == null || (object)m2 == null) return false;
+            if ((object)m1 == null || (object)m2 == null) return (object)m1 == (object)m2;
             return m1.Equals(m2);
         }
 
@@ -108,8 +108,8 @@ namespace AT.Helpers
         {
             try
             {
-                var mos = new ManagementObjectSearcher("SELECT * FROM " + group);
-                var mc = mos.Get();
+                using var mos = new ManagementObjectSearcher("SELECT * FROM " + group);
+                using var mc = mos.Get();
                 foreach (var mo in mc)
                 {
                     foreach (var pd in mo.Properties)

@@ -106,6 +106,10 @@ namespace AT.Helpers.Tests
             Assert.True(a.Equals((object)b));
             Assert.True(a != c);
             Assert.False(a.Equals(c));
+            MachineInfo none = null;
+            Assert.True(none == null);
+            Assert.False(none != null);
+            Assert.True(a != null);
         }
 
         [Fact]
