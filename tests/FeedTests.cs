@@ -46,6 +46,7 @@ namespace AT.Helpers.Tests
             var rows = ReadRows("liveprices.csv");
             var received = new ManualResetEventSlim();
             NinjaTraderLivePricesSource.ReceivedPrices += received.Set;
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
             NinjaTraderLivePricesSource.Start();
             NinjaTraderLivePricesSource.WaitForData();
             foreach (var row in rows)
@@ -58,6 +59,7 @@ namespace AT.Helpers.Tests
             Assert.Null(NinjaTraderLivePricesSource.Get("NO SUCH SYMBOL"));
             Assert.True(received.Wait(5000));
             NinjaTraderLivePricesSource.Stop();
+            CultureInfo.DefaultThreadCurrentCulture = null;
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net;
 using System.Threading;
 using System.Web;
@@ -41,7 +42,8 @@ namespace AT.Helpers.NinjaTraderLivePrices
 			{
 				try
 				{
-					string result = (new WebClient()).DownloadString("http://data.marketfeed.example/NinjaTraderLivePrices.ashx?job=getLivePrices");
+					using var client = new WebClient();
+					string result = client.DownloadString("http://data.marketfeed.example/NinjaTraderLivePrices.ashx?job=getLivePrices");
 					lock (sync)
 					{
 						prices = new Dictionary<string, LivePrice>();
@@ -53,9 +55,9 @@ namespace AT.Helpers.NinjaTraderLivePrices
 								LivePrice lp = new LivePrice()
 								{
 									Symbol = parts[0],
-									Bid = double.Parse(parts[1]),
-									Ask = double.Parse(parts[2]),
-									Last = double.Parse(parts[3]),
+									Bid = double.Parse(parts[1], CultureInfo.InvariantCulture),
+									Ask = double.Parse(parts[2], CultureInfo.InvariantCulture),
+									Last = double.Parse(parts[3], CultureInfo.InvariantCulture),
 									LastUpdate = long.Parse(parts[4])
 								};
 								prices.Add(lp.Symbol, lp);
