@@ -68,7 +68,13 @@ namespace AT.Helpers.NadexData
         {
             while (!stop)
             {
-                Update();
+                try
+                {
+                    Update();
+                }
+                catch
+                {
+                }
                 stopEvent.WaitOne(1000);
             }
         }
@@ -101,7 +107,8 @@ namespace AT.Helpers.NadexData
             {
                 string url = string.Format("http://data.marketfeed.example/NadexData.ashx?job=GetAll&lastReceivedBinariesVersion={0}&lastReceivedBullSpreadsVersion={1}&account={2}",
                                            binariesVersion, bullSpreadsVersion, account);
-                result = (new WebClient()).DownloadString(url);
+                using var client = new WebClient();
+                result = client.DownloadString(url);
                 downloadError = false;
                 return true;
             }
