@@ -62,7 +62,7 @@ namespace AT.Helpers
 
         public static byte[] Encrypt(string stringToEncrypt, string key, bool compress)
         {
-            return Encrypt(Encoding.ASCII.GetBytes(stringToEncrypt), key, compress);
+            return Encrypt(Encoding.UTF8.GetBytes(stringToEncrypt), key, compress);
         }
 
         public static byte[] Decrypt(byte[] encryptedBytes, string key)
@@ -87,7 +87,7 @@ namespace AT.Helpers
 
         public static string DecryptToString(byte[] encryptedBytes, string key, bool decompress)
         {
-            return Encoding.ASCII.GetString(Decrypt(encryptedBytes, key, decompress));
+            return Encoding.UTF8.GetString(Decrypt(encryptedBytes, key, decompress));
         }
 
         public static byte[] ToEncryptedCompressedBytes(object data, string key)
