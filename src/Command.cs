@@ -40,7 +40,7 @@ namespace AT.Helpers
             startInfo.FileName = filename;
             startInfo.Arguments = arguments;
 
-            var process = new Process { StartInfo = startInfo };
+            using var process = new Process { StartInfo = startInfo };
             process.Start();
 
             if (waitForExit)
@@ -90,7 +90,7 @@ namespace AT.Helpers
             startInfo.RedirectStandardOutput = true;
             startInfo.UseShellExecute = false;
 
-            var process = new Process { StartInfo = startInfo };
+            using var process = new Process { StartInfo = startInfo };
             process.Start();
             var standardOutput = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
@@ -115,7 +115,7 @@ namespace AT.Helpers
             startInfo.UseShellExecute = false;
             startInfo.RedirectStandardOutput = true;
 
-            var process = new Process { StartInfo = startInfo };
+            using var process = new Process { StartInfo = startInfo };
             process.Start();
             var standardOutput = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
@@ -137,7 +137,7 @@ namespace AT.Helpers
                 startInfo.WorkingDirectory = workingDirectory;
             }
 
-            var process = new Process { StartInfo = startInfo };
+            using var process = new Process { StartInfo = startInfo };
             process.Start();
         }
     }

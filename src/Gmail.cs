@@ -10,7 +10,7 @@ namespace AT.Helpers
         {
             var fromAddress = new MailAddress("alerts@mailer.example", "Alert Sender");
             var password = "<password>";
-            var mailMessage = new MailMessage
+            using var mailMessage = new MailMessage
             {
                 Subject = subject,
                 Body = text,
@@ -22,7 +22,7 @@ namespace AT.Helpers
             if (cc != null) { foreach (var address in cc) { mailMessage.CC.Add(address); } }
             if (bcc != null) { foreach (var address in bcc) { mailMessage.Bcc.Add(address); } }
             if (attachments != null) { foreach (var attachment in attachments) { mailMessage.Attachments.Add(attachment); } }
-            var smtpClient = new SmtpClient
+            using var smtpClient = new SmtpClient
             {
                 Host = "smtp.gmail.com",
                 Port = 587,
@@ -38,7 +38,7 @@ namespace AT.Helpers
         {
             var fromAddress = new MailAddress("reports@mailer.example", "Report Sender");
             var password = "<password>";
-            var mailMessage = new MailMessage
+            using var mailMessage = new MailMessage
             {
                 Subject = subject,
                 Body = text,
@@ -51,7 +51,7 @@ namespace AT.Helpers
             if (cc != null) { foreach (var address in cc) { mailMessage.CC.Add(address); } }
             if (bcc != null) { foreach (var address in bcc) { mailMessage.Bcc.Add(address); } }
             if (attachments != null) { foreach (var attachment in attachments) { mailMessage.Attachments.Add(attachment); } }
-            var smtpClient = new SmtpClient
+            using var smtpClient = new SmtpClient
             {
                 Host = "smtp.gmail.com",
                 Port = 25,

@@ -17,20 +17,23 @@ namespace AT.Helpers.EOD
         public static string SetEODs(AT.Market.EOD[] eods)
         {
             var url = "http://data.tradingdata.example/EOD.ashx?job=setEOD";
-            return Encoding.UTF8.GetString(new WebClient().UploadData(url, WebAPIUtils.Encrypt<AT.Market.EOD[]>(eods)));
+            using var client = new WebClient();
+            return Encoding.UTF8.GetString(client.UploadData(url, WebAPIUtils.Encrypt<AT.Market.EOD[]>(eods)));
         }
 
         public static AT.Market.EOD[] GetEODs(int numDays)
         {
             var url = urlBase + "?job=getEOD&format=encodedJson&numDays=[numDays]".Replace("[numDays]", numDays.ToString());
-            var bytes = new WebClient().DownloadData(url);
+            using var client = new WebClient();
+            var bytes = client.DownloadData(url);
             return WebAPIUtils.Decrypt<AT.Market.EOD[]>(bytes);
         }
 
         public static AT.Market.EOD[] GetEODs(string symbol, int numDays)
         {
             var url = urlBase + "?job=getEOD&format=encodedJson&symbol=[symbol]&numDays=[numDays]".Replace("[symbol]", symbol).Replace("[numDays]", numDays.ToString());
-            var bytes = new WebClient().DownloadData(url);
+            using var client = new WebClient();
+            var bytes = client.DownloadData(url);
             return WebAPIUtils.Decrypt<AT.Market.EOD[]>(bytes);
         }
 

@@ -18,40 +18,46 @@ namespace AT.Helpers.IVolatility
         public static string SetFuturesDataPoints(FuturesInstrumentDataPoint[] dataPoints)
         {
             var url = "http://data.tradingdata.example/IVolatility.ashx?job=setFuturesDataPoints";
-            return Encoding.UTF8.GetString(new WebClient().UploadData(url, WebAPIUtils.Encrypt<FuturesInstrumentDataPoint[]>(dataPoints)));
+            using var client = new WebClient();
+            return Encoding.UTF8.GetString(client.UploadData(url, WebAPIUtils.Encrypt<FuturesInstrumentDataPoint[]>(dataPoints)));
         }
 
         public static FuturesInstrumentDataPoint[] GetFuturesDataPoints(int numDays)
         {
             var url = urlBase + "?job=getFuturesDataPoints&format=encodedJson&numDays=[numDays]".Replace("[numDays]", numDays.ToString());
-            var bytes = new WebClient().DownloadData(url);
+            using var client = new WebClient();
+            var bytes = client.DownloadData(url);
             return WebAPIUtils.Decrypt<FuturesInstrumentDataPoint[]>(bytes);
         }
 
         public static FuturesInstrumentDataPoint[] GetFuturesDataPoints(string symbol, int numDays)
         {
             var url = urlBase + "?job=getFuturesDataPoints&format=encodedJson&symbol=[symbol]&numDays=[numDays]".Replace("[symbol]", symbol).Replace("[numDays]", numDays.ToString());
-            var bytes = new WebClient().DownloadData(url);
+            using var client = new WebClient();
+            var bytes = client.DownloadData(url);
             return WebAPIUtils.Decrypt<FuturesInstrumentDataPoint[]>(bytes);
         }
 
         public static string SetFuturesMasterDataPoints(FuturesMasterInstrumentDataPoint[] dataPoints)
         {
             var url = "http://data.tradingdata.example/IVolatility.ashx?job=setFuturesMasterDataPoints";
-            return Encoding.UTF8.GetString(new WebClient().UploadData(url, WebAPIUtils.Encrypt<FuturesMasterInstrumentDataPoint[]>(dataPoints)));
+            using var client = new WebClient();
+            return Encoding.UTF8.GetString(client.UploadData(url, WebAPIUtils.Encrypt<FuturesMasterInstrumentDataPoint[]>(dataPoints)));
         }
 
         public static FuturesMasterInstrumentDataPoint[] GetFuturesMasterDataPoints(int numDays)
         {
             var url = urlBase + "?job=getFuturesMasterDataPoints&format=encodedJson&numDays=[numDays]".Replace("[numDays]", numDays.ToString());
-            var bytes = new WebClient().DownloadData(url);
+            using var client = new WebClient();
+            var bytes = client.DownloadData(url);
             return WebAPIUtils.Decrypt<FuturesMasterInstrumentDataPoint[]>(bytes);
         }
 
         public static FuturesMasterInstrumentDataPoint[] GetFuturesMasterDataPoints(string symbol, int numDays)
         {
             var url = urlBase + "?job=getFuturesMasterDataPoints&format=encodedJson&symbol=[symbol]&numDays=[numDays]".Replace("[symbol]", symbol).Replace("[numDays]", numDays.ToString());
-            var bytes = new WebClient().DownloadData(url);
+            using var client = new WebClient();
+            var bytes = client.DownloadData(url);
             return WebAPIUtils.Decrypt<FuturesMasterInstrumentDataPoint[]>(bytes);
         }
 
