@@ -16,7 +16,7 @@ namespace AT.Helpers.EOD
 
         public static string SetEODs(AT.Market.EOD[] eods)
         {
-            var url = "http://data.tradingdata.example/EOD.ashx?job=setEOD";
+            var url = urlBase + "?job=setEOD";
             using var client = new WebClient();
             return Encoding.UTF8.GetString(client.UploadData(url, WebAPIUtils.Encrypt<AT.Market.EOD[]>(eods)));
         }

@@ -17,7 +17,7 @@ namespace AT.Helpers.IVolatility
 
         public static string SetFuturesDataPoints(FuturesInstrumentDataPoint[] dataPoints)
         {
-            var url = "http://data.tradingdata.example/IVolatility.ashx?job=setFuturesDataPoints";
+            var url = urlBase + "?job=setFuturesDataPoints";
             using var client = new WebClient();
             return Encoding.UTF8.GetString(client.UploadData(url, WebAPIUtils.Encrypt<FuturesInstrumentDataPoint[]>(dataPoints)));
         }
@@ -40,7 +40,7 @@ namespace AT.Helpers.IVolatility
 
         public static string SetFuturesMasterDataPoints(FuturesMasterInstrumentDataPoint[] dataPoints)
         {
-            var url = "http://data.tradingdata.example/IVolatility.ashx?job=setFuturesMasterDataPoints";
+            var url = urlBase + "?job=setFuturesMasterDataPoints";
             using var client = new WebClient();
             return Encoding.UTF8.GetString(client.UploadData(url, WebAPIUtils.Encrypt<FuturesMasterInstrumentDataPoint[]>(dataPoints)));
         }
